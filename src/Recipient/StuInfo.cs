@@ -1,0 +1,7 @@
+using System.Data.SqlClient;
+using System.Windows.Forms;
+
+namespace Recipient
+{
+	public enum	StuInfoFileType {UNKNOWN, XBAS, XFIN, XAPP};
+}
