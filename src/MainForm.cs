@@ -52,6 +52,7 @@ namespace Recipient
 		public MainForm()
 		{
 			InitializeComponent();
+			new DataGridRelationsFix(dataGridMain);
 			LoadALLDataGridStyles();
 		}
 
@@ -156,6 +157,7 @@ namespace Recipient
 																						 this.menuItemFile_Exit});
 			this.menuItemFile.Shortcut = System.Windows.Forms.Shortcut.CtrlF;
 			this.menuItemFile.Text = "文件(&F)";
+			this.menuItemFile.Popup += new System.EventHandler(this.MainForm_MenuStart);
 			// 
 			// menuItemFile_Open
 			// 
@@ -195,6 +197,7 @@ namespace Recipient
 																						  this.menuItemTable_Back,
 																						  this.menuItemTable_ParentRowsVisible});
 			this.menuItemTable.Text = "表格(&T)";
+			this.menuItemTable.Popup += new System.EventHandler(this.MainForm_MenuStart);
 			// 
 			// menuItemTable_Back
 			// 
