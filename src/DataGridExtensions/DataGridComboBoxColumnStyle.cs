@@ -112,7 +112,7 @@ namespace DataGridExtensions
 			comboBox.ValueMember = valueMember;
 			comboBox.DataSource = dataSource;
 			object value = GetColumnValueAtRow(source, rowNum);
-			editIndex = value == DBNull.Value ? -1 : FindIndex(value);
+			editIndex = FindIndex(value);
 			comboBox.SelectedIndex = editIndex;
 			comboBox.Bounds = bounds;
 			comboBox.Visible = cellIsVisible;
