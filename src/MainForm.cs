@@ -1354,9 +1354,9 @@ namespace Recipient
 			catch
 			{
 			}
-			}
+		}
 
-			private void menuItemFile_Save_Click(object sender, System.EventArgs e)
+		private void menuItemFile_Save_Click(object sender, System.EventArgs e)
 		{
 			if (filetypeCurrent == StuInfoFileType.UNKNOWN) return;
 			try
@@ -1521,8 +1521,6 @@ namespace Recipient
 		{
 			try
 			{
-				int ColumnNumber = dataGridMain.CurrentCell.ColumnNumber;
-				int RowNumber = dataGridMain.CurrentCell.RowNumber;
 				return ((DataRowView)this.BindingContext[dataGridMain.DataSource, dataGridMain.DataMember].Current).Row;
 			}
 			catch
